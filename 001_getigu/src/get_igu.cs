@@ -290,7 +290,7 @@ namespace get_igu
                     DownForm = SavePath + sp3Name;
                 }
 
-                if (!Directory.Exists(SavePath))
+                if (SavePath != null && !Directory.Exists(SavePath))
                 {
                     DirectoryInfo mkdir = new DirectoryInfo(SavePath);
                     mkdir.Create();
@@ -558,6 +558,7 @@ namespace get_igu
             Console.WriteLine(" Usage: get_igu -archive <archive> -sp3dir <sp3dir>");
             Console.WriteLine("        <archive> cddis sopac  [Default cddis] ");
             Console.WriteLine("        <sp3dir> sp3 files storage directory  [Default Current Directory]");
+            Console.WriteLine("        -site <site> FTP address in place of the archive's, ends with '/'  [Default the archive's]");
             Console.WriteLine(" Examples:  get_igu");
             Console.WriteLine("            get_igu  -archive cddis -sp3dir C:\\sp3dir\\");
             Console.WriteLine("   Waring:  The sp3dir path can not includ space character.");
@@ -607,6 +608,10 @@ namespace get_igu
                     else if (args[i] == "-sp3dir")
                     {
                         Path = args[i + 1];
+                    }
+                    else if (args[i] == "-site")
+                    {
+                        Site = args[i + 1];
                     }
                 }
             }
@@ -747,8 +752,8 @@ namespace get_igu
                         NextDown = NowTime.AddHours(1);
                         FGotip = true;
                         // Index 7 (_21) is the last issue of the day, so the next file named
-                        // belongs to tomorrow. gGPSweek is moved to tomorrow's week, and that week
-                        // is the one the download below then uses.
+                        // belongs to tomorrow, and the next try is tomorrow's 03:10. The download
+                        // keeps today's week.
                         if (nowday < 7)
                         {
                             NnowfileName = "whu" + nowtime.GPSWeek.ToString() + nowtime.DayOfWeek + "_" + sp3day[nowday + 1];
@@ -756,9 +761,8 @@ namespace get_igu
                         else
                         {
                             GDateTime tomorrow = nowtime.AddDays(1);
-                            gGPSweek = tomorrow.GPSWeek;
                             NnowfileName = "whu" + tomorrow.GPSWeek.ToString() + tomorrow.DayOfWeek + "_00.sp3";
-                            sleephours = 3 + 1.0 / 60 * 10 - Nowhour;
+                            sleephours = 24 + 3 + 1.0 / 60 * 10 - Nowhour;
                             NextDown = NowTime.AddHours(sleephours);
                             FGotip = true;
                         }
