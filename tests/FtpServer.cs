@@ -48,8 +48,14 @@ namespace Tests
 
         /// <summary>Runs a built program with dotnet in the folder dir; kills it after the time limit.</summary>
         public static (int Exit, string Output) Run(Type inProgram, string dir, int seconds, params string[] args)
+            => RunAt(null, inProgram, dir, seconds, args);
+
+        /// <summary>Runs it as Run does, with its UTC clock starting at utc (faketime) when given.</summary>
+        public static (int Exit, string Output) RunAt(string utc, Type inProgram, string dir, int seconds, params string[] args)
         {
-            var start = new ProcessStartInfo("dotnet") { WorkingDirectory = dir, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo(utc == null ? "dotnet" : "faketime") { WorkingDirectory = dir, RedirectStandardOutput = true };
+            start.Environment["TZ"] = "UTC";
+            if (utc != null) { start.ArgumentList.Add(utc); start.ArgumentList.Add("dotnet"); }
             start.ArgumentList.Add(inProgram.Assembly.Location);
             foreach (string arg in args) start.ArgumentList.Add(arg);
             using Process p = Process.Start(start);

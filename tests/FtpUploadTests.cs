@@ -49,23 +49,29 @@ namespace Tests
         }
 
         [Fact]
-        public void UploadWithNoServerLogsTheError()
+        public void UploadErrorsAreLogged()
         {
             string dir = WorkDir("127.0.0.1:" + FtpServer.FreePort(), "upload/none/");
 
             FtpServer.Run(typeof(FtpHelper), dir, 60);
 
             Assert.Contains("Upload Error --> ", File.ReadAllText(Path.Combine(dir, "FtpUpload_log.txt")));
+
+            // A local file that is not there is logged, not thrown.
+            string missing = WorkDir("127.0.0.1:" + ftp.Port, "upload/missing/");
+            File.Delete(Path.Combine(missing, "data.bin"));
+            Assert.Equal(0, FtpServer.Run(typeof(FtpHelper), missing, 60).Exit);
+            Assert.Contains("Upload Error --> ", File.ReadAllText(Path.Combine(missing, "FtpUpload_log.txt")));
         }
 
         [Fact]
-        public void GetFileSizeGivesRemoteSizeAndZeroForMissingFile()
+        public void GetFileSizeGivesRemoteSizeAndMinusOneForMissingFile()
         {
             File.WriteAllText(Path.Combine(ftp.Upload, "size.txt"), "12345");
             var helper = new FtpHelper("127.0.0.1:" + ftp.Port, "upload", "anonymous", "guest@example.com");
 
             Assert.Equal(5, helper.GetFileSize("size.txt"));
-            Assert.Equal(0, helper.GetFileSize("missing.txt"));
+            Assert.Equal(-1, helper.GetFileSize("missing.txt"));
         }
     }
 }

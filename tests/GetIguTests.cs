@@ -55,6 +55,28 @@ namespace Tests
         }
 
         [Fact]
+        public void MainKeepsTheDayEndWeekAndWaitsForTheNextIssue()
+        {
+            // Saturday 23:30 UTC is 22:30 for whu: today's _21 lies in week 2448, tomorrow is week 2449.
+            Serve("week/2448/whu24486_21.sp3.Z", "orbit 21");
+            string dir = FtpServer.TempDir() + "/";
+            string[] whu = { "-archive", "whu", "-site", ftp.Url("week/"), "-sp3dir", dir };
+
+            Assert.Equal(0, FtpServer.RunAt("2026-12-12 23:30:00", typeof(GDateTime), dir, 50, whu).Exit);
+            Assert.Equal("orbit 21", File.ReadAllText(dir + "whu24486_21.sp3"));
+
+            var again = FtpServer.RunAt("2026-12-12 23:30:00", typeof(GDateTime), dir, 5, whu);
+            Assert.Contains("Download will be at  UTC 2026-12-13 03:10:00", again.Output);
+            Assert.DoesNotContain("Exception", again.Output);
+
+            // cddis makes no try before 00:10; it waits, then takes yesterday's _18.
+            Serve("igs/2448/igu24486_18.sp3.Z", "orbit 18");
+            var cddis = FtpServer.RunAt("2026-12-13 00:09:57", typeof(GDateTime), dir, 30, "-archive", "cddis", "-site", ftp.Url("igs/"), "-sp3dir", dir);
+            Assert.Equal(0, cddis.Exit);
+            Assert.Equal("orbit 18", File.ReadAllText(dir + "igu24486_18.sp3"));
+        }
+
+        [Fact]
         public void DownSp3ReturnCodes()
         {
             Serve("codes/2000/t20000_00.sp3.Z", "orbit 00");

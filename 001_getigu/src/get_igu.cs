@@ -328,13 +328,13 @@ namespace get_igu
                         // "/".
                         string fileUri = ftpUriString + mGPSweek + "/" + sp3Name;
                         FtpWebRequest request = CreateFtpWebRequest(fileUri, WebRequestMethods.Ftp.DownloadFile);
-                        FtpWebResponse response = GetFtpResponse(request);
+                        using FtpWebResponse response = GetFtpResponse(request);
                         if (response == null)
                         {
                             return -3;
                         }
-                        Stream responseStream = response.GetResponseStream();
-                        FileStream writeStream = File.Create(DownForm);
+                        using Stream responseStream = response.GetResponseStream();
+                        using FileStream writeStream = File.Create(DownForm);
                         Byte[] buffer = new Byte[8196];
                         int bytesRead;
                         this.OutPutMess("   STATE: Start to download " + sp3Name + "  ...");
@@ -783,9 +783,9 @@ namespace get_igu
                 // One second is added so the wake-up lands just after the boundary, not on it.
                 int sleeptime = (int)(sleephours * 3600 * 1000) + 1000;
                 // Not found (2), unzip failure (1), no listing (-1), no response (-3) and
-                // exceptions (-4) retry after one minute. Only "already exists" (-2) waits for the
-                // next scheduled issue.
-                if (Downstate == 2 || Downstate == 1 || Downstate == -1 || Downstate == -3 || Downstate == -4 )
+                // exceptions (-4) retry after one minute. "Already exists" (-2), and no try before
+                // 00:10, wait for the next scheduled issue.
+                if (FGotip && (Downstate == 2 || Downstate == 1 || Downstate == -1 || Downstate == -3 || Downstate == -4 ))
                 {
                     sleephours = 1.0 / 60;
 

@@ -30,22 +30,23 @@ namespace FtpUpload
 			// Remote folders are created before the STOR request, and that result text starts this
 			// upload's log.
 			log = FtpCheckDirectoryExist(ftpRemotePath);
-			FileInfo fileInf = new FileInfo(filename);
-			string uri = ftpURI + fileInf.Name;
-			FtpWebRequest reqFTP;
-			reqFTP = (FtpWebRequest)FtpWebRequest.Create(new Uri(uri));
-			reqFTP.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
-			reqFTP.KeepAlive = false;
-			reqFTP.Method = "STOR";
-			reqFTP.ContentLength = fileInf.Length;
-			int buffLength = 2048;
-			byte[] buff = new byte[buffLength];
-			int contentLen;
-			FileStream fs = fileInf.OpenRead();
 			bool bReturn = true;
 			try
 			{
-                System.IO.Stream strm = reqFTP.GetRequestStream();
+				// A missing local file, or none given, is logged as an upload error.
+				FileInfo fileInf = new FileInfo(filename);
+				string uri = ftpURI + fileInf.Name;
+				FtpWebRequest reqFTP;
+				reqFTP = (FtpWebRequest)FtpWebRequest.Create(new Uri(uri));
+				reqFTP.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
+				reqFTP.KeepAlive = false;
+				reqFTP.Method = "STOR";
+				reqFTP.ContentLength = fileInf.Length;
+				int buffLength = 2048;
+				byte[] buff = new byte[buffLength];
+				int contentLen;
+				using FileStream fs = fileInf.OpenRead();
+                using System.IO.Stream strm = reqFTP.GetRequestStream();
 				contentLen = fs.Read(buff, 0, buffLength);
 				// Read returns 0 only at end of file, so an empty file sends no data.
 				while (contentLen != 0)
@@ -87,9 +88,10 @@ namespace FtpUpload
             }
             catch (Exception)
             {
+                msgSize = -1;
             }
 
-            // Any failure returns 0, the same value as an empty remote file.
+            // Any failure returns -1, so it is not taken for an empty remote file.
             return msgSize;
         }
         /// <summary>
