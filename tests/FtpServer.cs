@@ -54,8 +54,7 @@ namespace Tests
         public static (int Exit, string Output) RunAt(string utc, Type inProgram, string dir, int seconds, params string[] args)
         {
             var start = new ProcessStartInfo(utc == null ? "dotnet" : "faketime") { WorkingDirectory = dir, RedirectStandardOutput = true };
-            start.Environment["TZ"] = "UTC";
-            if (utc != null) { start.ArgumentList.Add(utc); start.ArgumentList.Add("dotnet"); }
+            if (utc != null) { start.Environment["TZ"] = "UTC"; start.ArgumentList.Add(utc); start.ArgumentList.Add("dotnet"); }
             start.ArgumentList.Add(inProgram.Assembly.Location);
             foreach (string arg in args) start.ArgumentList.Add(arg);
             using Process p = Process.Start(start);
