@@ -36,12 +36,12 @@ namespace get_igu
             TIME = TIME.Trim();
             this.Time = TIME;
             string[] Temp = Regex.Split(Time, "[ ]+");
-            string[] DateTemp = Regex.Split((string)Temp[0], "-");
+            string[] DateTemp = Regex.Split(Temp[0], "-");
             Year = int.Parse(DateTemp[0]);
             Month = int.Parse(DateTemp[1]);
             Day = int.Parse(DateTemp[2]);
 
-            string[] HourTemp = Regex.Split((string)Temp[1], ":");
+            string[] HourTemp = Regex.Split(Temp[1], ":");
             Hour = int.Parse(HourTemp[0]);
             Minute = int.Parse(HourTemp[1]);
             Second = double.Parse(HourTemp[2]);
