@@ -111,8 +111,7 @@ namespace get_igu
             // the ends of the whole string.
             string time = Dbyear.ToString().PadLeft(4) + "-" + Temp[1] + "-" + Temp[2];
 
-            GDateTime gdatetime1 = new GDateTime(time);
-            return gdatetime1;
+            return new GDateTime(time);
         }
 
         /// <summary>
@@ -138,8 +137,7 @@ namespace get_igu
             {
                 time = Temp[0] + ":" + Temp[1] + ":" + this.Second;
             }
-            GDateTime gdatetime1 = new GDateTime(time);
-            return gdatetime1;
+            return new GDateTime(time);
         }
 
         /// <summary>
@@ -160,8 +158,7 @@ namespace get_igu
             {
                 time = Temp[0] + ":" + Temp[1] + ":" + this.Second;
             }
-            GDateTime gdatetime1 = new GDateTime(time);
-            return gdatetime1;
+            return new GDateTime(time);
         }
 
 
@@ -183,8 +180,7 @@ namespace get_igu
             {
                 time = Temp[0] + ":" + Temp[1] + ":" + this.Second;
             }
-            GDateTime gdatetime1 = new GDateTime(time);
-            return gdatetime1;
+            return new GDateTime(time);
         }
 
 
@@ -208,8 +204,7 @@ namespace get_igu
             {
                 time = time.Substring(0, Lenstr) + this.Second;
             }
-            GDateTime gdatetime1 = new GDateTime(time);
-            return gdatetime1;
+            return new GDateTime(time);
         }
 
 
@@ -228,8 +223,7 @@ namespace get_igu
             // "...:13.250000000000000".
             time = time + "." + (this.Second - (int)this.Second).ToString("f15").Substring(2);
 
-            GDateTime gdatetime1 = new GDateTime(time);
-            return gdatetime1;
+            return new GDateTime(time);
         }
     }
     #endregion
@@ -490,11 +484,9 @@ namespace get_igu
         /// <returns>FtpWebResponse</returns>
         private FtpWebResponse GetFtpResponse(FtpWebRequest request)
         {
-            FtpWebResponse response = null;
             try
             {
-                response = (FtpWebResponse)request.GetResponse();
-                return response;
+                return (FtpWebResponse)request.GetResponse();
             }
             catch (WebException wex)
             {

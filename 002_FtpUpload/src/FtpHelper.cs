@@ -26,10 +26,9 @@ namespace FtpUpload
 		/// <param name="filename"></param>
 		public string Upload(string filename)
 		{
-			string log = "";
 			// Remote folders are created before the STOR request, and that result text starts this
 			// upload's log.
-			log = FtpCheckDirectoryExist(ftpRemotePath);
+			string log = FtpCheckDirectoryExist(ftpRemotePath);
 			bool bReturn = true;
 			try
 			{
