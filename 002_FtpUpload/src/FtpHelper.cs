@@ -142,10 +142,10 @@ namespace FtpUpload
 		/// <summary>
 		/// 创建目录
 		/// </summary>
-		public bool FtpMakeDir(string localFile)
+		public bool FtpMakeDir(string dirPath)
 		{
-			// localFile is an absolute path starting with '/', appended right after the host.
-			FtpWebRequest reqFtp = (FtpWebRequest) FtpWebRequest.Create(new Uri("ftp://" + ftpServerIP + localFile));
+			// dirPath is an absolute path starting with '/', appended right after the host.
+			FtpWebRequest reqFtp = (FtpWebRequest) FtpWebRequest.Create(new Uri("ftp://" + ftpServerIP + dirPath));
 			reqFtp.Credentials = new NetworkCredential(ftpUserID, ftpPassword);
 			reqFtp.Method = WebRequestMethods.Ftp.MakeDirectory;
 			try
